@@ -26,10 +26,12 @@ namespace Chaos.HardwareDetection
         {
             System.Text.Encoding encoding = System.Text.Encoding.UTF8;
             byte[] _result = encoding.GetBytes(input_str.Trim());
-            MD5 md5 = new MD5CryptoServiceProvider();
-            byte[] output = md5.ComputeHash(_result);
-            // Gives 32 lowercase hex characters, 16 bytes with the dashes removed.
-            return BitConverter.ToString(output).Replace("-", "").ToLower();
+            using (MD5 md5 = new MD5CryptoServiceProvider())
+            {
+                byte[] output = md5.ComputeHash(_result);
+                // Gives 32 lowercase hex characters, 16 bytes with the dashes removed.
+                return BitConverter.ToString(output).Replace("-", "").ToLower();
+            }
         }
 
         private static string getHttpEncode(string input_str)
