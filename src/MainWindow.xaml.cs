@@ -63,8 +63,9 @@ namespace Chaos.HardwareDetection
         {
             try
             {
-                ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
-                foreach (ManagementObject process in search.Get())
+                using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
+                using (ManagementObjectCollection results = search.Get())
+                foreach (ManagementObject process in results)
                 {
                     // Only the first processor row is reported, even on machines with several
                     // sockets.
@@ -82,8 +83,9 @@ namespace Chaos.HardwareDetection
             try
             {
                 long cap = 0;
-                ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemory");
-                foreach (ManagementObject process in search.Get())
+                using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemory"))
+                using (ManagementObjectCollection results = search.Get())
+                foreach (ManagementObject process in results)
                 {
                     cap += long.Parse(process["Capacity"].ToString());
                 }
@@ -136,8 +138,9 @@ namespace Chaos.HardwareDetection
             try
             {
                 string gpu = "";
-                ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController");
-                foreach (ManagementObject process in search.Get())
+                using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
+                using (ManagementObjectCollection results = search.Get())
+                foreach (ManagementObject process in results)
                 {
                     gpu = gpu + process["Caption"].ToString() + ",";
                 }
@@ -159,8 +162,9 @@ namespace Chaos.HardwareDetection
             try
             {
                 string disk = "";
-                ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive");
-                foreach (ManagementObject process in search.Get())
+                using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive"))
+                using (ManagementObjectCollection results = search.Get())
+                foreach (ManagementObject process in results)
                 {
                     disk = disk + process["Model"].ToString() + ",";
                 }
@@ -181,8 +185,9 @@ namespace Chaos.HardwareDetection
             try
             {
                 string mac_id = "";
-                ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration");
-                foreach (ManagementObject process in search.Get())
+                using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration"))
+                using (ManagementObjectCollection results = search.Get())
+                foreach (ManagementObject process in results)
                 {
                     // Only adapters with IP enabled are counted. Their MAC addresses are joined
                     // with commas.
