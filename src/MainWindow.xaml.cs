@@ -65,11 +65,11 @@ namespace Chaos.HardwareDetection
             {
                 using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
                 using (ManagementObjectCollection results = search.Get())
-                foreach (ManagementObject process in results)
+                foreach (ManagementObject row in results)
                 {
                     // Only the first processor row is reported, even on machines with several
                     // sockets.
-                    return process["Name"].ToString();
+                    return row["Name"].ToString();
                 }
             }
             catch
@@ -85,9 +85,9 @@ namespace Chaos.HardwareDetection
                 long cap = 0;
                 using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemory"))
                 using (ManagementObjectCollection results = search.Get())
-                foreach (ManagementObject process in results)
+                foreach (ManagementObject row in results)
                 {
-                    cap += long.Parse(process["Capacity"].ToString());
+                    cap += long.Parse(row["Capacity"].ToString());
                 }
                 // Integer division rounds down. 8589934592 bytes gives "8GB", and 12.5 GiB gives
                 // "12GB".
@@ -140,9 +140,9 @@ namespace Chaos.HardwareDetection
                 string gpu = "";
                 using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_VideoController"))
                 using (ManagementObjectCollection results = search.Get())
-                foreach (ManagementObject process in results)
+                foreach (ManagementObject row in results)
                 {
-                    gpu = gpu + process["Caption"].ToString() + ",";
+                    gpu = gpu + row["Caption"].ToString() + ",";
                 }
                 // Drops the trailing comma. With no rows the string is empty, Remove(-1, 1)
                 // throws, and the catch returns "Unknown".
@@ -164,9 +164,9 @@ namespace Chaos.HardwareDetection
                 string disk = "";
                 using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive"))
                 using (ManagementObjectCollection results = search.Get())
-                foreach (ManagementObject process in results)
+                foreach (ManagementObject row in results)
                 {
-                    disk = disk + process["Model"].ToString() + ",";
+                    disk = disk + row["Model"].ToString() + ",";
                 }
                 // Same trailing-comma rule as the GPU list, so an empty disk list also becomes
                 // "Unknown".
@@ -187,13 +187,13 @@ namespace Chaos.HardwareDetection
                 string mac_id = "";
                 using (ManagementObjectSearcher search = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration"))
                 using (ManagementObjectCollection results = search.Get())
-                foreach (ManagementObject process in results)
+                foreach (ManagementObject row in results)
                 {
                     // Only adapters with IP enabled are counted. Their MAC addresses are joined
                     // with commas.
-                    if ((bool)process["IPEnabled"])
+                    if ((bool)row["IPEnabled"])
                     {
-                        mac_id = mac_id + process["MacAddress"].ToString() + ",";
+                        mac_id = mac_id + row["MacAddress"].ToString() + ",";
                     }
                 }
                 mac_id = mac_id.Remove(mac_id.Length - 1, 1);
