@@ -24,11 +24,10 @@ namespace Chaos.HardwareDetection
         /// </summary>
         private static string getMD5FromString(string input_str)
         {
-            System.Text.Encoding encoding = System.Text.Encoding.UTF8;
-            byte[] _result = encoding.GetBytes(input_str.Trim());
+            byte[] _input_bytes = Encoding.UTF8.GetBytes(input_str.Trim());
             using (MD5 md5 = new MD5CryptoServiceProvider())
             {
-                byte[] output = md5.ComputeHash(_result);
+                byte[] output = md5.ComputeHash(_input_bytes);
                 // Gives 32 lowercase hex characters, 16 bytes with the dashes removed.
                 return BitConverter.ToString(output).Replace("-", "").ToLower();
             }
