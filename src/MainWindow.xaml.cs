@@ -235,8 +235,6 @@ namespace Chaos.HardwareDetection
             try
             {
                 string _info_json = getHardwareInfos();
-                System.Text.UTF8Encoding utf8 = new System.Text.UTF8Encoding();
-                _info_json = utf8.GetString(utf8.GetBytes(_info_json));
                 // The checksum covers the raw JSON plus the salt, not the URL-encoded form. The
                 // receiver must decode the data parameter before it can recompute the checksum.
                 string _checksum = getMD5FromString(_info_json + "CHECKSUM_SALT_PLACEHOLDER");
